@@ -106,7 +106,6 @@ public partial class App : Application
 
     private static void RunCli(string[] a)
     {
-        void Log(string s) => W(s);
         string cmd = a.Length > 0 ? a[0].ToLowerInvariant() : "help";
         switch (cmd)
         {
@@ -122,14 +121,14 @@ public partial class App : Application
             {
                 var cur = Ag.ActiveEmail();
                 if (string.IsNullOrWhiteSpace(cur)) { W("Aktif oturum yok."); return; }
-                // The editor is killed before saving, presumably so its session files are no
-                // longer being written while they are copied.
+                // The editor is killed before saving, so its state store is no longer being
+                // written while the session rows are copied.
                 if (Ag.IsRunning()) Ag.Kill();
-                Ag.SaveCurrent(cur, Log); return;
+                Ag.SaveCurrent(cur, W); return;
             }
             case "logout":
                 if (Ag.IsRunning()) Ag.Kill();
-                Ag.CleanLogout(a.Contains("--full"), Log); return;
+                Ag.CleanLogout(a.Contains("--full"), W); return;
             case "switch":
             {
                 string target = a.Length > 1 ? a[1] : "";
@@ -139,7 +138,7 @@ public partial class App : Application
                 var acc = Reg.Load().FirstOrDefault(x => x.Email.Equals(target, StringComparison.OrdinalIgnoreCase) || x.Name.Equals(target, StringComparison.OrdinalIgnoreCase));
                 if (acc == null) { W("Hesap bulunamadi: " + target + "  (once: --cli capture)"); return; }
                 // Relaunch is on by default and is turned off only by the --no-relaunch flag.
-                Ag.SwitchTo(acc, !a.Contains("--no-relaunch"), Log); return;
+                Ag.SwitchTo(acc, !a.Contains("--no-relaunch"), W); return;
             }
             default:
                 W("Antigravity Hesap Yoneticisi - CLI");
