@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.Json.Serialization;
 
@@ -64,7 +65,7 @@ public class AccountInfo
             if (string.IsNullOrWhiteSpace(LimitHitUtc)) return false;
             // The timestamp is read as UTC when it carries no zone. The limit counts as reached
             // for 20 hours after it was recorded, and an unparseable value counts as not reached.
-            return DateTime.TryParse(LimitHitUtc, null, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out DateTime d) && DateTime.UtcNow - d < TimeSpan.FromHours(20);
+            return DateTime.TryParse(LimitHitUtc, null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime d) && DateTime.UtcNow - d < TimeSpan.FromHours(20);
         }
     }
 
